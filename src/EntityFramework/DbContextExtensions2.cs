@@ -1,0 +1,20 @@
+using System;
+using System.Linq;
+
+namespace AppFrm.Core.EntityFramework;
+
+public static class DbContextExtensions2
+{
+    /// <summary>
+    /// Same reflection as the DbContext version, but for IDomainSpecificDbContext; the runtime type
+    /// must have a public parameterless generic Set method.
+    /// </summary>
+    public static IQueryable<object> Set<TDbContext>(this TDbContext dbContext, Type entityType) where TDbContext : IDomainSpecificDbContext
+    {
+        var setMethod = dbContext.GetType().GetMethod("Set", Type.EmptyTypes);
+        var genericSetMethod = setMethod.MakeGenericMethod(entityType);
+
+        var queryable = (IQueryable<object>)genericSetMethod.Invoke(dbContext, null);
+        return queryable;
+    }
+}
