@@ -176,9 +176,9 @@ namespace AppFrm.Core.Database
 
         protected virtual async Task GrantPermissionsBeforeMigration()
         {
-            // With addPermissions false, the validator only returns the commands; this method
+            // With validateByDbCreator false, the validator only returns the commands; this method
             // executes them itself, as "DbCreator".
-            List<string> missingPermissionsSqlCommandsBeforeMigration = await _sqlPermissionValidator.ValidatePermissionsBeforeMigration(addPermissions: false);
+            List<string> missingPermissionsSqlCommandsBeforeMigration = await _sqlPermissionValidator.ValidatePermissionsBeforeMigration(validateByDbCreator: false);
 
             if (missingPermissionsSqlCommandsBeforeMigration.Any())
             {
@@ -198,7 +198,7 @@ namespace AppFrm.Core.Database
         {
             // If permissions are missing, the required commands are written to a file and startup
             // stops, so an administrator can run them by hand.
-            List<string> missingPermissionsSqlCommandsBeforeMigration = await _sqlPermissionValidator.ValidatePermissionsBeforeMigration(addPermissions: false);
+            List<string> missingPermissionsSqlCommandsBeforeMigration = await _sqlPermissionValidator.ValidatePermissionsBeforeMigration(validateByDbCreator: false);
 
             if (missingPermissionsSqlCommandsBeforeMigration.Any())
             {
@@ -235,7 +235,7 @@ namespace AppFrm.Core.Database
 
         protected virtual async Task GrantPermissionsAfterMigration()
         {
-            List<string> missingPermissionsSqlCommandsAfterMigration = await _sqlPermissionValidator.ValidatePermissionsAfterMigration(addPermissions: false);
+            List<string> missingPermissionsSqlCommandsAfterMigration = await _sqlPermissionValidator.ValidatePermissionsAfterMigration(validateByDbCreator: false);
 
             if (missingPermissionsSqlCommandsAfterMigration.Any())
             {
@@ -254,7 +254,7 @@ namespace AppFrm.Core.Database
         {
             // This is checked again even after automatic grants, so a grant that had no effect
             // still stops startup with a script file.
-            List<string> missingPermissionsSqlCommandsAfterMigration = await _sqlPermissionValidator.ValidatePermissionsAfterMigration(addPermissions: false);
+            List<string> missingPermissionsSqlCommandsAfterMigration = await _sqlPermissionValidator.ValidatePermissionsAfterMigration(validateByDbCreator: false);
 
             if (missingPermissionsSqlCommandsAfterMigration.Any())
             {

@@ -29,7 +29,7 @@ public class ConnectionStringParametersProvider: IConnectionStringParametersProv
         {
             throw new ArgumentException("userType is null or whitespace", nameof(userType));
         }
-        if (string.IsNullOrWhiteSpace(userType))
+        if (string.IsNullOrWhiteSpace(password))
         {
             throw new ArgumentException("password is null or whitespace", nameof(password));
         }

@@ -6,6 +6,14 @@ namespace AppFrm.Core.EntityFramework;
 public class UtcDateTimeConverter : ValueConverter<DateTime?, DateTime?>
 {
     /// <summary>
+    /// Writes the value as UTC and reads it back marked as UTC; null stays null.
+    /// </summary>
+    public UtcDateTimeConverter()
+        : base(v => v.HasValue ? ConvertToUtc(v.Value) : v, v => v.HasValue ? SpecifyUtc(v.Value) : v)
+    {
+    }
+
+    /// <summary>
     /// Unspecified dates are rejected instead of guessed, since their offset is unknown.
     /// </summary>
     private static DateTime ConvertToUtc(DateTime date)

@@ -21,6 +21,14 @@ public class FileDownloadTokenCleanupBackgroundService : IBackgroundService, IBa
 
     public string Name { get; set; }
 
+    public FileDownloadTokenCleanupBackgroundService(ILogger<FileDownloadTokenCleanupBackgroundService> logger,
+        IDomainSpecificDbContextFactory<ICoreDbContext> dbContextFactory, IOptionsMonitor<FileDownloadTokenOptions> options)
+    {
+        _logger = logger;
+        _dbContextFactory = dbContextFactory;
+        _options = options;
+    }
+
     public async Task DoWorkAsync(CancellationToken cancellationToken)
     {
         _logger.LogDebug($"DoWork started (FileDownloadTokenCleanupScopedService)");

@@ -22,6 +22,15 @@ public class MaintenanceBackgroundService : IBackgroundService, IBackgroundServi
 	private readonly IOptions<MaintenanceOptions> _maintenanceOptions;
 	public string? Name { get; set; }
 
+	public MaintenanceBackgroundService(ISignalR signalR, IDomainSpecificDbContextFactory<ICoreDbContext> dbContextFactory,
+		IDateTimeProvider dateTimeProvider, IOptions<MaintenanceOptions> maintenanceOptions)
+	{
+		_signalR = signalR;
+		_dbContextFactory = dbContextFactory;
+		_dateTimeProvider = dateTimeProvider;
+		_maintenanceOptions = maintenanceOptions;
+	}
+
 	public async Task DoWorkAsync(CancellationToken cancellationToken)
 	{
 		using ICoreDbContext db = _dbContextFactory.CreateDbContext("Default");

@@ -13,27 +13,27 @@ namespace AppFrm.Core.Module
         /// </summary>
         public List<IModuleSqlPermission> BeforeMigrationPermissions => new List<IModuleSqlPermission>
         {
-            new GrantSelectPermission("Default", null, resourceName : "DATABASE::[{databaseName}]", scopeName : "DATABASE"),
-            new GrantInsertPermission("Default", null, resourceName : "DATABASE::[{databaseName}]", scopeName : "DATABASE"),
-            new GrantUpdatePermission("Default", null, resourceName : "DATABASE::[{databaseName}]", scopeName : "DATABASE"),
-            new GrantDeletePermission("Default", null, resourceName : "DATABASE::[{databaseName}]", scopeName : "DATABASE"),
+            new GrantSelectPermission("Default", null, objectScriptValue: "DATABASE::[{databaseName}]", permissionClass: "DATABASE"),
+            new GrantInsertPermission("Default", null, objectScriptValue: "DATABASE::[{databaseName}]", permissionClass: "DATABASE"),
+            new GrantUpdatePermission("Default", null, objectScriptValue: "DATABASE::[{databaseName}]", permissionClass: "DATABASE"),
+            new GrantDeletePermission("Default", null, objectScriptValue: "DATABASE::[{databaseName}]", permissionClass: "DATABASE"),
             
-            new GrantSelectPermission("DbMigrator", null, resourceName : "DATABASE::[{databaseName}]", scopeName : "DATABASE"),
-            new GrantInsertPermission("DbMigrator", null, resourceName : "DATABASE::[{databaseName}]", scopeName : "DATABASE"),
-            new GrantUpdatePermission("DbMigrator", null, resourceName : "DATABASE::[{databaseName}]", scopeName : "DATABASE"),
-            new GrantDeletePermission("DbMigrator", null, resourceName : "DATABASE::[{databaseName}]", scopeName : "DATABASE"),
-            new GrantExecutePermission("DbMigrator", null, resourceName : "DATABASE::[{databaseName}]", scopeName : "DATABASE"),
-            new GrantReferencesPermission("DbMigrator", null, resourceName : "DATABASE::[{databaseName}]", scopeName : "DATABASE"),
-            new GrantViewDefinitionPermission("DbMigrator", null, resourceName : "DATABASE::[{databaseName}]", scopeName : "DATABASE"),
-            new GrantAlterOnPermission("DbMigrator", null, resourceName : "DATABASE::[{databaseName}]", scopeName : "DATABASE"),
+            new GrantSelectPermission("DbMigrator", null, objectScriptValue: "DATABASE::[{databaseName}]", permissionClass: "DATABASE"),
+            new GrantInsertPermission("DbMigrator", null, objectScriptValue: "DATABASE::[{databaseName}]", permissionClass: "DATABASE"),
+            new GrantUpdatePermission("DbMigrator", null, objectScriptValue: "DATABASE::[{databaseName}]", permissionClass: "DATABASE"),
+            new GrantDeletePermission("DbMigrator", null, objectScriptValue: "DATABASE::[{databaseName}]", permissionClass: "DATABASE"),
+            new GrantExecutePermission("DbMigrator", null, objectScriptValue: "DATABASE::[{databaseName}]", permissionClass: "DATABASE"),
+            new GrantReferencesPermission("DbMigrator", null, objectScriptValue: "DATABASE::[{databaseName}]", permissionClass: "DATABASE"),
+            new GrantViewDefinitionPermission("DbMigrator", null, objectScriptValue: "DATABASE::[{databaseName}]", permissionClass: "DATABASE"),
+            new GrantAlterOnPermission("DbMigrator", null, objectScriptValue: "DATABASE::[{databaseName}]", permissionClass: "DATABASE"),
             
-            new GrantCreatePermission("DbMigrator", null, resourceName : "DEFAULT",permissionName: "CREATE DEFAULT", scopeName : "DATABASE"),
-            new GrantCreatePermission("DbMigrator", null, resourceName : "TABLE",permissionName: "CREATE TABLE" , scopeName : "DATABASE"),
+            new GrantCreatePermission("DbMigrator", null, objectScriptValue: "DEFAULT",permissionName: "CREATE DEFAULT", permissionClass: "DATABASE"),
+            new GrantCreatePermission("DbMigrator", null, objectScriptValue: "TABLE",permissionName: "CREATE TABLE" , permissionClass: "DATABASE"),
                        
-            new GrantSelectPermission("SecretOwnerSqlUser", "Secrets", resourceName: "OBJECT::[SecretOwner].[Secrets]", scopeName: "OBJECT_OR_COLUMN"),
-            new GrantInsertPermission("SecretOwnerSqlUser", "Secrets", resourceName: "OBJECT::[SecretOwner].[Secrets]", scopeName: "OBJECT_OR_COLUMN"),
-            new GrantUpdatePermission("SecretOwnerSqlUser", "Secrets", resourceName: "OBJECT::[SecretOwner].[Secrets]", scopeName: "OBJECT_OR_COLUMN"),
-            new GrantDeletePermission("SecretOwnerSqlUser", "Secrets", resourceName: "OBJECT::[SecretOwner].[Secrets]", scopeName: "OBJECT_OR_COLUMN"),
+            new GrantSelectPermission("SecretOwnerSqlUser", "Secrets", objectScriptValue: "OBJECT::[SecretOwner].[Secrets]", permissionClass: "OBJECT_OR_COLUMN"),
+            new GrantInsertPermission("SecretOwnerSqlUser", "Secrets", objectScriptValue: "OBJECT::[SecretOwner].[Secrets]", permissionClass: "OBJECT_OR_COLUMN"),
+            new GrantUpdatePermission("SecretOwnerSqlUser", "Secrets", objectScriptValue: "OBJECT::[SecretOwner].[Secrets]", permissionClass: "OBJECT_OR_COLUMN"),
+            new GrantDeletePermission("SecretOwnerSqlUser", "Secrets", objectScriptValue: "OBJECT::[SecretOwner].[Secrets]", permissionClass: "OBJECT_OR_COLUMN"),
         };
         /// <summary>
         /// Each access returns a new list, so callers may change it without affecting later reads.

@@ -1,0 +1,7 @@
+namespace AppFrm.BackgroundServices.Dtos;
+
+public class BackgroundServiceStatusRowActionDto
+{
+    public string Name { get; set; }
+    public string Icon { get; set; }
+}
