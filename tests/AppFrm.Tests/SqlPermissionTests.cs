@@ -1,4 +1,6 @@
 using AppFrm.Core.Module;
+using AppFrm.Core.SqlPermissions;
+using AppFrm.Core.SqlPermissions.Permissions;
 using Xunit;
 
 namespace AppFrm.Tests;
@@ -18,5 +20,18 @@ public class SqlPermissionTests
         Assert.Contains(("DATABASE", "GRANT SELECT ON DATABASE::[AppDb] TO [migrator]"), scripts);
         Assert.Contains(("DATABASE", "GRANT VIEW DEFINITION ON DATABASE::[AppDb] TO [migrator]"), scripts);
         Assert.Contains(("DATABASE", "GRANT CREATE TABLE TO [migrator]"), scripts);
+    }
+
+    [Fact]
+    public void PermissionIsSetOnlyWhenEveryFieldMatches()
+    {
+        var permission = new GrantSelectPermission("Default", "Secrets", "OBJECT::[SecretOwner].[Secrets]", "OBJECT_OR_COLUMN");
+        var granted = new SqlPermissionRecord { UserName = "app", PermissionName = "SELECT", PermissionState = "GRANT", Class = "OBJECT_OR_COLUMN", ObjectName = "Secrets" };
+        var denied = new SqlPermissionRecord { UserName = "app", PermissionName = "SELECT", PermissionState = "DENY", Class = "OBJECT_OR_COLUMN", ObjectName = "Secrets" };
+
+        Assert.True(permission.IsPermissionSet([denied, granted], "app"));
+        Assert.False(permission.IsPermissionSet([denied], "app"));
+        Assert.False(permission.IsPermissionSet([granted], "other"));
+        Assert.True(new DenySelectPermission("Default", "Secrets", "OBJECT::[SecretOwner].[Secrets]", "OBJECT_OR_COLUMN").IsPermissionSet([denied], "app"));
     }
 }
