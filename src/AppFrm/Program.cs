@@ -3,7 +3,9 @@ namespace AppFrm;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.SignalR;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Serilog;
@@ -20,6 +22,7 @@ using AppFrm.Core.Security;
 using AppFrm.Core.User;
 using AppFrm.Database;
 using AppFrm.Hubs;
+using AppFrm.Stubs;
 
 public class Program
 {
@@ -33,9 +36,10 @@ public class Program
 
     /// <summary>
     /// Builds the application with the connection entry that Database:DefaultConnectionStringName
-    /// names; its passwords are the protected forms that `pw` prints.
+    /// names; its passwords are the protected forms that `pw` prints. configureServices lets modules
+    /// add their services (SignalR processors, migration handlers) before the application is built.
     /// </summary>
-    public static WebApplication CreateApplication(string[] args)
+    public static WebApplication CreateApplication(string[] args, Action<IServiceCollection> configureServices = null)
     {
         var builder = WebApplication.CreateBuilder(args);
 
@@ -61,9 +65,12 @@ public class Program
             options.AssemblyNames = AssemblyNames;
         });
 
+        builder.Services.AddAuthentication(AccessTokenAuthenticationHandler.SchemeName)
+            .AddScheme<AuthenticationSchemeOptions, AccessTokenAuthenticationHandler>(AccessTokenAuthenticationHandler.SchemeName, null);
         builder.Services.AddHttpContextAccessor();
         builder.Services.AddSingleton<ICurrentUserProvider, CurrentUserProvider>();
         builder.Services.AddSignalR();
+        builder.Services.AddSingleton<IUserIdProvider, SubjectUserIdProvider>();
         builder.Services.AddSingleton<ISignalR, HubContextSignalR>();
         builder.Services.AddSingleton<IApplicationDatabaseConnectionStateService, ApplicationDatabaseConnectionStateService>();
 
@@ -75,9 +82,11 @@ public class Program
         builder.Services.AddScoped<CoreDbContextFactory>();
         builder.Services.AddScoped<IUserSpecificDbContextFactory<CoreDbContext>>(serviceProvider => serviceProvider.GetRequiredService<CoreDbContextFactory>());
         builder.Services.AddScoped<IApplicationDatabaseInitializer, ApplicationDatabaseInitializerBase<CoreDbContext>>();
+        configureServices?.Invoke(builder.Services);
 
         var app = builder.Build();
         app.Services.GetRequiredService<IAuditLogServiceProvider>().ServiceProvider = app.Services;
+        app.UseAuthentication();
         app.MapHub<NotificationHub>(NotificationHub.Path);
         return app;
     }

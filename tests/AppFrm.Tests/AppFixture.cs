@@ -1,5 +1,6 @@
 using AppFrm.ApplicationDb.Core;
 using AppFrm.Core.Database;
+using AppFrm.Core.Module;
 using AppFrm.Core.Security;
 using AppFrm.Database;
 using Microsoft.AspNetCore.Builder;
@@ -12,7 +13,7 @@ namespace AppFrm.Tests;
 /// <summary>
 /// The application as Program builds it, on the PostgreSQL database appfrm_test (emptied and
 /// initialized once a run), with the passwords stored in protected form as after `pw`, listening on
-/// a free loopback port.
+/// a free loopback port; a test module adds its SignalR processor.
 /// </summary>
 public sealed class AppFixture : IAsyncLifetime
 {
@@ -26,7 +27,8 @@ public sealed class AppFixture : IAsyncLifetime
     {
         var app = Program.CreateApplication([
             $"--DataProtection:KeyFolderName={folder}/keys", $"--FileSharePath={folder}/files", $"--APP_DATA_PATH={folder}/appdata",
-            "--Database:ConnectionStrings:0:Database=appfrm_test", "--urls=http://127.0.0.1:0", .. args]);
+            "--Database:ConnectionStrings:0:Database=appfrm_test", "--urls=http://127.0.0.1:0", .. args],
+            services => services.AddSignalRProcessor<NotificationHubTests.EchoProcessor>(NotificationHubTests.Topic));
         var protection = app.Services.GetRequiredService<IAppFrmDataProtectionService>();
         var parameters = app.Services.GetRequiredService<IConnectionStringParametersProvider>();
         foreach (var user in parameters.ConnectionStringParameters.Users)
