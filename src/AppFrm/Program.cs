@@ -27,11 +27,13 @@ using AppFrm.Stubs;
 public class Program
 {
     /// <summary>
-    /// The assembly that holds each provider's migrations; only PostgreSQL has them.
+    /// The assembly that holds each provider's migrations: this one, CoreDbContext's for PostgreSQL
+    /// and SqlServerCoreDbContext's for SQL Server.
     /// </summary>
     public static Dictionary<EfCoreProvider, string> AssemblyNames { get; } = new()
     {
-        [EfCoreProvider.Npgsql] = typeof(Program).Assembly.GetName().Name
+        [EfCoreProvider.Npgsql] = typeof(Program).Assembly.GetName().Name,
+        [EfCoreProvider.SqlServer] = typeof(Program).Assembly.GetName().Name
     };
 
     /// <summary>

@@ -29,16 +29,22 @@ public class CoreDbContextFactory : IDomainSpecificDbContextFactory<ICoreDbConte
     public EfCoreProvider EfCoreProvider => _sqlProviderOptions.ConnectionStringParameters.EfCoreProvider;
 
     public CoreDbContext CreateDbContext(string userType = "Default") =>
-        new(new DbContextOptionsBuilder<CoreDbContext>()
+        CreateDbContext(new DbContextOptionsBuilder<CoreDbContext>()
             .UseSqlProvider(_connectionStringBuilder, _sqlProviderOptions.ConnectionStringParameters, userType, _sqlProviderOptions.AssemblyNames)
-            .Options, _currentUserProvider);
+            .Options);
 
     public CoreDbContext CreateDbContext(IDbConnection dbConnection)
     {
         var optionsBuilder = new DbContextOptionsBuilder<CoreDbContext>();
         optionsBuilder.UseSqlProvider(dbConnection, EfCoreProvider, _sqlProviderOptions.AssemblyNames);
-        return new(optionsBuilder.Options, _currentUserProvider);
+        return CreateDbContext(optionsBuilder.Options);
     }
+
+    /// <summary>
+    /// On SQL Server the context is a SqlServerCoreDbContext, whose migrations are the SQL Server set.
+    /// </summary>
+    private CoreDbContext CreateDbContext(DbContextOptions<CoreDbContext> options) =>
+        EfCoreProvider == EfCoreProvider.SqlServer ? new SqlServerCoreDbContext(options, _currentUserProvider) : new CoreDbContext(options, _currentUserProvider);
 
     ICoreDbContext IDomainSpecificDbContextFactory<ICoreDbContext>.CreateDbContext(string userType) => CreateDbContext(userType);
 
@@ -50,16 +56,31 @@ public class CoreDbContextFactory : IDomainSpecificDbContextFactory<ICoreDbConte
 /// </summary>
 public class CoreDbContextDesignTimeFactory : IDesignTimeDbContextFactory<CoreDbContext>
 {
-    public CoreDbContext CreateDbContext(string[] args) =>
+    public CoreDbContext CreateDbContext(string[] args) => CreateDbContext(EfCoreProvider.Npgsql);
+
+    /// <summary>
+    /// A context of the provider on this machine, without a password, as DbMigrator.
+    /// </summary>
+    internal static CoreDbContext CreateDbContext(EfCoreProvider efCoreProvider) =>
         new CoreDbContextFactory(new UnprotectedPasswordConnectionStringBuilder(), new DesignTimeSqlProviderOptions(new SqlProviderOptions
         {
             ConnectionStringParameters = new()
             {
-                EfCoreProvider = EfCoreProvider.Npgsql,
+                EfCoreProvider = efCoreProvider,
                 Server = "localhost",
                 Database = "appfrm",
                 Users = [new() { Type = "DbMigrator", UserName = "appfrm" }]
             },
             AssemblyNames = Program.AssemblyNames
         }), new CurrentUserProvider(new HttpContextAccessor())).CreateDbContext("DbMigrator");
+}
+
+/// <summary>
+/// For `dotnet ef --context SqlServerCoreDbContext`: a SQL Server context on this machine, without a
+/// password, as DbMigrator; generating migrations needs no server.
+/// </summary>
+public class SqlServerCoreDbContextDesignTimeFactory : IDesignTimeDbContextFactory<SqlServerCoreDbContext>
+{
+    public SqlServerCoreDbContext CreateDbContext(string[] args) =>
+        (SqlServerCoreDbContext)CoreDbContextDesignTimeFactory.CreateDbContext(EfCoreProvider.SqlServer);
 }
