@@ -144,7 +144,7 @@ public static class ServiceCollectionExtensions
       ApplicationName = _configuration.GetValue<string>("DataProtection:ApplicationName"),
       KeyFolderName = isDevelopment ? keyFolderName!.Replace("{binFolder}", _binDir) : keyFolderName!,
       TopLevelPurpose = _configuration.GetValue<string>("DataProtection:TopLevelPurpose"),
-      ProtectByCertificate = _configuration.GetValue<bool>("DataProtection:ProtectByCertiticate"),
+      ProtectByCertificate = _configuration.GetValue<bool>("DataProtection:ProtectByCertificate"),
       ProtectorCertificateFileName = _configuration.GetValue<string>("DataProtection:ProtectorCertificateFileName"),
       ProtectorCertificatePassword = _configuration.GetValue<string>("DataProtection:ProtectorCertificatePassword")
     });
