@@ -69,5 +69,6 @@ public class ConnectionStringTests(AppFixture fixture)
         Assert.Equal(ApplicationDatabaseConnectionState.DatabaseCredentialsEntered, state.State);
         Assert.True(state.WaitCredentialsEnteredAsync().IsCompleted);
         Assert.Throws<InvalidOperationException>(state.SetCredentialsEntered);
+        Assert.True(new ApplicationDatabaseConnectionStateService(ApplicationDatabaseConnectionState.DatabaseInitialized).WaitCredentialsEnteredAsync().IsCompleted);
     }
 }

@@ -21,9 +21,16 @@ public class ApplicationDatabaseConnectionStateService : IApplicationDatabaseCon
         State = ApplicationDatabaseConnectionState.WaitingForDatabaseCredentials;
     }
 
+    /// <summary>
+    /// A service that starts past WaitingForDatabaseCredentials releases its waiters at once.
+    /// </summary>
     public ApplicationDatabaseConnectionStateService(ApplicationDatabaseConnectionState state)
     {
         State = state;
+        if (state > ApplicationDatabaseConnectionState.WaitingForDatabaseCredentials)
+        {
+            CredentialsEntered.SetResult();
+        }
     }
 
     /// <summary>
