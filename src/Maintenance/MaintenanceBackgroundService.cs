@@ -11,7 +11,7 @@ namespace AppFrm.Core.Maintenance;
 
 /// <summary>
 /// Every cycle sends a SignalR reminder for the latest maintenance event within a one-minute
-/// window, then waits a minute. Also lists events and lets them be cancelled.
+/// window, then waits until the next whole minute. Also lists events and lets them be cancelled.
 /// </summary>
 public class MaintenanceBackgroundService : IBackgroundService, IBackgroundServiceStatusProvider
 {
@@ -44,20 +44,19 @@ public class MaintenanceBackgroundService : IBackgroundService, IBackgroundServi
 			if (evenHasToShow)
 			{
 				// Together with the check above, this limits sending to 11:29–11:30 for a 12:00
-				// start, a one-minute window matching the 60-second delay, so usually one reminder
+				// start, a one-minute window matching the minute between checks, so one reminder
 				// is sent.
 				bool sendWarning = _dateTimeProvider.UtcNow <= activeEvent.PlannedStartDate.AddMinutes(-_maintenanceOptions.Value.WarnUsersMinutesBeforeMaintenance);
-				if (sendWarning)
+				// A cancelled latest event sends no reminder.
+				if (sendWarning && !activeEvent.CanceledDate.HasValue)
 				{
-					// CanceledDate is not checked here, so a cancelled latest event still sends
-					// its reminder.
 					await _signalR.SendToAllUsersAsync("NotifyAboutPlannedMaintenanceReminder", cancellationToken, activeEvent.MapToDto());
 				}
 			}
 		}
-		// The 60-second wait must stay in step with the one-minute window above, or reminders may
-		// be skipped or repeated.
-		await Task.Delay(60000, cancellationToken);
+		// The wait ends at the next whole minute, so the checks stay one minute apart however long
+		// the query takes, in step with the one-minute window above.
+		await Task.Delay(TimeSpan.FromTicks(TimeSpan.TicksPerMinute - _dateTimeProvider.UtcNow.Ticks % TimeSpan.TicksPerMinute), cancellationToken);
 	}
 
 	public async Task<BackgroundServiceStatusDto> GetStatusAsync(DataSourceLoadOptionsBase loadOptions, CancellationToken cancellationToken)
@@ -112,8 +111,8 @@ public class MaintenanceBackgroundService : IBackgroundService, IBackgroundServi
 			// below.
 			int actionStatusRowId = int.Parse(action.StatusRowId!);
 			MaintenanceEvent? maintenanceEvent = await db.MaintenanceEvents.FirstOrDefaultAsync(i => i.Id == actionStatusRowId, cancellationToken: cancellationToken);
-			// Local time, unlike the UTC the warning loop compares against.
-			DateTime canceledDate = DateTime.Now;
+			// UTC, like the times the warning loop compares against.
+			DateTime canceledDate = _dateTimeProvider.UtcNow;
 			// An unknown id still returns success, with nothing saved.
 			if (maintenanceEvent != null)
 			{

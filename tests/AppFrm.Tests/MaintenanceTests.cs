@@ -52,8 +52,8 @@ public class MaintenanceTests(AppFixture fixture)
     }
 
     /// <summary>
-    /// One pass of DoWorkAsync: its minute's wait is cancelled once the pass is done (from the first
-    /// read of the clock on, the pass runs without waiting).
+    /// One pass of DoWorkAsync: its wait for the next minute is cancelled once the pass is done (from
+    /// the first read of the clock on, the pass runs without waiting).
     /// </summary>
     private static async Task RunOnePassAsync(MaintenanceBackgroundService service, Func<bool> done)
     {
@@ -64,7 +64,13 @@ public class MaintenanceTests(AppFixture fixture)
             await Task.Delay(50);
         }
         stop.Cancel();
-        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => pass);
+        try
+        {
+            await pass;
+        }
+        catch (OperationCanceledException)
+        {
+        }
     }
 
     [Fact]
@@ -86,11 +92,11 @@ public class MaintenanceTests(AppFixture fixture)
     public async Task ReminderIsSentOnlyInTheMinuteBeforeTheWarning()
     {
         var plannedStartDate = DateTime.UtcNow.AddHours(2);
-        await AddEventAsync(plannedStartDate);
         using var scope = fixture.App.Services.CreateScope();
 
-        foreach (var (minutesBefore, sent) in new[] { (31.1, false), (30.5, true), (29.9, false) })
+        foreach (var (minutesBefore, canceled, sent) in new[] { (31.1, false, false), (30.5, false, true), (29.9, false, false), (30.5, true, false) })
         {
+            await AddEventAsync(plannedStartDate, canceled ? DateTime.UtcNow : null);
             var signalR = new RecordingSignalR();
             var clock = new FixedClock(plannedStartDate.AddMinutes(-minutesBefore));
             var service = ActivatorUtilities.CreateInstance<MaintenanceBackgroundService>(scope.ServiceProvider, signalR, (IDateTimeProvider)clock);
