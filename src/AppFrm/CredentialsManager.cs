@@ -99,7 +99,18 @@ public class CredentialsManager
             }
             else
             {
-                var protectedPassword = credential.PasswordReader.Invoke(_serviceProvider, credential);
+                string protectedPassword;
+                try
+                {
+                    protectedPassword = credential.PasswordReader.Invoke(_serviceProvider, credential);
+                }
+                catch (CredentialException e)
+                {
+                    Console.WriteLine($"'{credential.Id}': {e.Message}");
+                    allValid = false;
+                    continue;
+                }
+
                 if (!_appFrmDataProtectionService.TryUnprotect(protectedPassword, credential.Purpose, out _))
                 {
                     Console.WriteLine($"'{credential.Id}': A jelszó érvénytelen.");
@@ -151,7 +162,7 @@ public class CredentialsManager
 
     /// <summary>
     /// Each Purpose must equal the Type of a user in the connection string parameters, or reading
-    /// the password throws.
+    /// the password throws and the validation reports it as a failure.
     /// </summary>
     public static List<Credential> BuildDbCredentials() => 
         [

@@ -75,7 +75,7 @@ namespace AppFrm.Core.AuditLogging
             [CallerMemberName] string? callerMethod = null)
         {
             // use current user claims identity
-            var claimsIdentity = _currentUserProvider!.User?.Identity as ClaimsIdentity;
+            var claimsIdentity = _currentUserProvider?.User?.Identity as ClaimsIdentity;
             var claim = claimsIdentity?.FindFirst("sub");
             var userId = claim?.Value.Trim();
             CreateLog(eventType, null, userId, data, correlationID, callerMethod);

@@ -268,8 +268,8 @@ namespace AppFrm.Core.Database
 
         protected async Task<bool> DatabaseExists(string connectionString, string databaseName)
         {
-            var sqlConnection = new SqlConnection(connectionString);
-            var createDbCommand = new SqlCommand(@"SELECT 1
+            await using var sqlConnection = new SqlConnection(connectionString);
+            await using var createDbCommand = new SqlCommand(@"SELECT 1
 	FROM sys.databases 
 	WHERE name = @databaseName", sqlConnection);
             // A null name is sent as DBNull; the comparison then matches no row and the result is
@@ -278,7 +278,7 @@ namespace AppFrm.Core.Database
 
             await sqlConnection.OpenAsync();
 
-            var reader = await createDbCommand.ExecuteReaderAsync();
+            await using var reader = await createDbCommand.ExecuteReaderAsync();
 
             bool tableExists = false;
             if (await reader.ReadAsync())

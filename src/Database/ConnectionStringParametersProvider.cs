@@ -13,7 +13,7 @@ public class ConnectionStringParametersProvider: IConnectionStringParametersProv
     {
         // A null parameter set is rejected at construction.
         _connectionStringParameters = connectionStringParameters ??
-                                                   throw new ArgumentNullException("connectionStringParameters is null", nameof(connectionStringParameters));
+                                                   throw new ArgumentNullException(nameof(connectionStringParameters), "connectionStringParameters is null");
 
     }
     

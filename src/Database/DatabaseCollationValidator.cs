@@ -44,7 +44,7 @@ namespace AppFrm.Core.Database
                     INNER JOIN
                         sys.tables t ON c.object_id = t.object_id
                     INNER JOIN
-                        sys.types ty ON c.system_type_id = ty.system_type_id
+                        sys.types ty ON c.user_type_id = ty.user_type_id
                     WHERE
                         t.is_ms_shipped = 0
                         AND

@@ -94,7 +94,7 @@ public class SqlPermissionValidator : ISqlPermissionValidator
 				await conn.OpenAsync();
 				await using SqlCommand grantPermissionCommand = new(sqlCommandText, conn);
 				int id = await grantPermissionCommand.ExecuteNonQueryAsync();
-				_logger.LogInformation($"Granting permissions to database: '{grantPermissionCommand}' Result={id}");
+				_logger.LogInformation($"Granting permissions to database: '{sqlCommandText}' Result={id}");
 			}
 			else
 			{

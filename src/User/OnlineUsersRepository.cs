@@ -27,11 +27,10 @@ namespace AppFrm.Core.User
             // already positive drop by one.
             var count = _usersWithSignalRConnections.AddOrUpdate(userId, 0, (id, counter) => counter - 1);
 
-            // The check and the remove are separate steps, so an AddUser landing in between can be
-            // dropped.
+            // Removed only while the count is still 0, so an AddUser landing in between is kept.
             if (count == 0)
             {
-                _usersWithSignalRConnections.Remove(userId, out _);
+                _usersWithSignalRConnections.TryRemove(new KeyValuePair<string, int>(userId, 0));
             }
         }
     }
