@@ -3,7 +3,7 @@ using System.Linq;
 
 namespace AppFrm.Core.EntityFramework;
 
-public static class DbContextExtensions2
+public static class DomainSpecificDbContextExtensions
 {
     /// <summary>
     /// Same reflection as the DbContext version, but for IDomainSpecificDbContext; the runtime type
