@@ -150,7 +150,7 @@ namespace AppFrm.Core.Database
             // Both parts are guarded by existence checks, so running this on every startup is
             // harmless. CREATE SCHEMA is wrapped in EXEC because it must be the only statement in
             // its batch.
-            string createDbCommandText = $@"
+            string createSecretOwnerTableCommandText = $@"
                 USE [{escapedDatabase}];
 
                 IF NOT EXISTS ( SELECT  *
@@ -166,7 +166,7 @@ namespace AppFrm.Core.Database
                  CONSTRAINT [PK_SqlUserName] PRIMARY KEY ([SqlUserName]));
                 END;";
 
-            using var sqlCommand = new SqlCommand(createDbCommandText, sqlConnection);
+            using var sqlCommand = new SqlCommand(createSecretOwnerTableCommandText, sqlConnection);
 
             await sqlCommand.ExecuteNonQueryAsync();
             await sqlConnection.CloseAsync();
@@ -269,27 +269,27 @@ namespace AppFrm.Core.Database
         protected async Task<bool> DatabaseExists(string connectionString, string databaseName)
         {
             await using var sqlConnection = new SqlConnection(connectionString);
-            await using var createDbCommand = new SqlCommand(@"SELECT 1
+            await using var databaseExistsCommand = new SqlCommand(@"SELECT 1
 	FROM sys.databases 
 	WHERE name = @databaseName", sqlConnection);
             // A null name is sent as DBNull; the comparison then matches no row and the result is
             // false.
-            createDbCommand.Parameters.AddWithValue("@databaseName", (object)databaseName ?? DBNull.Value);
+            databaseExistsCommand.Parameters.AddWithValue("@databaseName", (object)databaseName ?? DBNull.Value);
 
             await sqlConnection.OpenAsync();
 
-            await using var reader = await createDbCommand.ExecuteReaderAsync();
+            await using var reader = await databaseExistsCommand.ExecuteReaderAsync();
 
-            bool tableExists = false;
+            bool exists = false;
             if (await reader.ReadAsync())
             {
                 // The query selects the literal 1, so any returned row means the database exists.
-                tableExists = (int)reader[0] == 1;
+                exists = (int)reader[0] == 1;
             }
 
             await sqlConnection.CloseAsync();
 
-            return tableExists;
+            return exists;
         }
     }
 }

@@ -13,12 +13,12 @@ namespace AppFrm.Core.EntityFramework;
 public class DbConnectionFactory : IDbConnectionFactory
 {
     private readonly IConnectionStringBuilder connectionStringBuilder;
-    private readonly IConnectionStringParametersProvider connectionStringParameters;
+    private readonly IConnectionStringParametersProvider connectionStringParametersProvider;
 
-    public DbConnectionFactory(IConnectionStringBuilder connectionStringBuilder, IConnectionStringParametersProvider connectionStringParameters)
+    public DbConnectionFactory(IConnectionStringBuilder connectionStringBuilder, IConnectionStringParametersProvider connectionStringParametersProvider)
     {
         this.connectionStringBuilder = connectionStringBuilder;
-        this.connectionStringParameters = connectionStringParameters;
+        this.connectionStringParametersProvider = connectionStringParametersProvider;
     }
     /// <summary>
     /// The provider is read from the same parameters the string is built from, so the connection
@@ -29,14 +29,14 @@ public class DbConnectionFactory : IDbConnectionFactory
         // Throws InvalidOperationException if userType has no entry in Users; with the protected
         // builder a failed decryption throws as well.
         var connectionString = connectionStringBuilder.BuildConnectionString(
-            connectionStringParameters.ConnectionStringParameters,
+            connectionStringParametersProvider.ConnectionStringParameters,
             userType);
 
         // The returned connection is not opened; the caller opens and disposes it.
-        return connectionStringParameters.ConnectionStringParameters.EfCoreProvider == EfCoreProvider.Npgsql
+        return connectionStringParametersProvider.ConnectionStringParameters.EfCoreProvider == EfCoreProvider.Npgsql
             ? new NpgsqlConnection(connectionString)
-            : connectionStringParameters.ConnectionStringParameters.EfCoreProvider == EfCoreProvider.SqlServer
+            : connectionStringParametersProvider.ConnectionStringParameters.EfCoreProvider == EfCoreProvider.SqlServer
                 ? new SqlConnection(connectionString)
-                : throw new InvalidOperationException($"Unknown provider type: {connectionStringParameters.ConnectionStringParameters.EfCoreProvider}");
+                : throw new InvalidOperationException($"Unknown provider type: {connectionStringParametersProvider.ConnectionStringParameters.EfCoreProvider}");
     }
 }

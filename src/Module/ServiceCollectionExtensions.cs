@@ -134,19 +134,19 @@ public static class ServiceCollectionExtensions
   /// </summary>
   /// <param name="services">The IServiceCollection object</param>
   [Obsolete("This method will be removed in a future version. Use AddApplicationFrameworkDataProtection(this IServiceCollection services, AppFrmDataProtectionOptions appFrmDataProtectionOptions) instead.")]
-  public static void AddApplicationFrameworkDataProtection(this IServiceCollection services, IConfiguration _configuration, bool isDevelopment)
+  public static void AddApplicationFrameworkDataProtection(this IServiceCollection services, IConfiguration configuration, bool isDevelopment)
   {
 
-    string _binDir = BinDirectoryHelper.GetBinDirectory();
-    string? keyFolderName = _configuration.GetValue<string>("DataProtection:KeyFolderName");
+    string binDir = BinDirectoryHelper.GetBinDirectory();
+    string? keyFolderName = configuration.GetValue<string>("DataProtection:KeyFolderName");
     services.AddApplicationFrameworkDataProtection(new AppFrmDataProtectionOptions()
     {
-      ApplicationName = _configuration.GetValue<string>("DataProtection:ApplicationName"),
-      KeyFolderName = isDevelopment ? keyFolderName!.Replace("{binFolder}", _binDir) : keyFolderName!,
-      TopLevelPurpose = _configuration.GetValue<string>("DataProtection:TopLevelPurpose"),
-      ProtectByCertificate = _configuration.GetValue<bool>("DataProtection:ProtectByCertificate"),
-      ProtectorCertificateFileName = _configuration.GetValue<string>("DataProtection:ProtectorCertificateFileName"),
-      ProtectorCertificatePassword = _configuration.GetValue<string>("DataProtection:ProtectorCertificatePassword")
+      ApplicationName = configuration.GetValue<string>("DataProtection:ApplicationName"),
+      KeyFolderName = isDevelopment ? keyFolderName!.Replace("{binFolder}", binDir) : keyFolderName!,
+      TopLevelPurpose = configuration.GetValue<string>("DataProtection:TopLevelPurpose"),
+      ProtectByCertificate = configuration.GetValue<bool>("DataProtection:ProtectByCertificate"),
+      ProtectorCertificateFileName = configuration.GetValue<string>("DataProtection:ProtectorCertificateFileName"),
+      ProtectorCertificatePassword = configuration.GetValue<string>("DataProtection:ProtectorCertificatePassword")
     });
 
     services.AddSingleton<IAppFrmDataProtectionService, AppFrmDataProtectionService>();

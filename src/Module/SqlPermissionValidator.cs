@@ -25,7 +25,7 @@ public class SqlPermissionValidator : ISqlPermissionValidator
 	/// Keyed by user type; built once in the constructor, so duplicate user types in the connection
 	/// settings make construction throw.
 	/// </summary>
-	private readonly Dictionary<string, UserNamePassword> _userTypeNames;
+	private readonly Dictionary<string, UserNamePassword> _usersByType;
 	private readonly IOptions<SqlPermissionValidatorOptions> _sqlPermissionValidatorOptions;
 	private const string USERNAME_COMPARE_COLLATION = "Hungarian_CI_AS";
 
@@ -41,7 +41,7 @@ public class SqlPermissionValidator : ISqlPermissionValidator
 		_logger = logger;
 		// Any permission whose DbUserType has no entry here fails the later lookups with
 		// KeyNotFoundException.
-		_userTypeNames = _connectionStringParametersProvider.ConnectionStringParameters.Users.ToDictionary(u => u.Type);
+		_usersByType = _connectionStringParametersProvider.ConnectionStringParameters.Users.ToDictionary(u => u.Type);
 		_connectionStringBuilder = connectionStringBuilder;
 		_sqlPermissionValidatorOptions = sqlPermissionValidatorOptions;
 	}
@@ -71,18 +71,18 @@ public class SqlPermissionValidator : ISqlPermissionValidator
 
 	public virtual async Task GrantPermissionsAfterMigration(bool validateByDbCreator = false)
 	{
-		List<string> permissionsToGrantBeforeMigration = await ValidatePermissionsAfterMigration(validateByDbCreator);
-		if (permissionsToGrantBeforeMigration.Any())
+		List<string> permissionsToGrantAfterMigration = await ValidatePermissionsAfterMigration(validateByDbCreator);
+		if (permissionsToGrantAfterMigration.Any())
 		{
-			await GrantPermissionsAsync(permissionsToGrantBeforeMigration);
+			await GrantPermissionsAsync(permissionsToGrantAfterMigration);
 		}
 	}
 
-	private async Task GrantPermissionsAsync(List<string> permissionsToGrantBeforeMigration)
+	private async Task GrantPermissionsAsync(List<string> permissionsToGrant)
 	{
 		// Every script runs as DbCreator, whatever user it grants to.
 		string connectionString = _connectionStringBuilder.BuildConnectionString(_connectionStringParametersProvider.ConnectionStringParameters, "DbCreator", true);
-		foreach (string sqlCommandText in permissionsToGrantBeforeMigration)
+		foreach (string sqlCommandText in permissionsToGrant)
 		{
 			// On any provider other than SQL Server nothing is executed, and one warning is logged
 			// per script.
@@ -93,8 +93,8 @@ public class SqlPermissionValidator : ISqlPermissionValidator
 				await using SqlConnection conn = new(connectionString);
 				await conn.OpenAsync();
 				await using SqlCommand grantPermissionCommand = new(sqlCommandText, conn);
-				int id = await grantPermissionCommand.ExecuteNonQueryAsync();
-				_logger.LogInformation($"Granting permissions to database: '{sqlCommandText}' Result={id}");
+				int result = await grantPermissionCommand.ExecuteNonQueryAsync();
+				_logger.LogInformation($"Granting permissions to database: '{sqlCommandText}' Result={result}");
 			}
 			else
 			{
@@ -131,7 +131,7 @@ public class SqlPermissionValidator : ISqlPermissionValidator
 		// These two user types are collected but never checked here.
 		foreach (string dbUserType in userTypesForTest.Where((string ut) => ut != "SecretOwnerSqlUser" && ut != "DbCreator"))
 		{
-			UserNamePassword currentUser = _userTypeNames[dbUserType];
+			UserNamePassword currentUser = _usersByType[dbUserType];
 			string currentUserName = currentUser.UserName;
 			try
 			{
@@ -145,7 +145,7 @@ public class SqlPermissionValidator : ISqlPermissionValidator
 					// cannot log in yet can still be checked.
 					string connectionString = _connectionStringBuilder.BuildConnectionString(_connectionStringParametersProvider.ConnectionStringParameters, validateByDbCreator ? "DbCreator" : dbUserType, true);
 					// Create user if not exists
-					if (!await UserExists(connectionString, _userTypeNames[dbUserType].UserName))
+					if (!await UserExists(connectionString, _usersByType[dbUserType].UserName))
 					{
 						// A missing user is only reported here; the query below then finds no rows
 						// for it, so all its permissions also count as missing.
@@ -155,10 +155,10 @@ public class SqlPermissionValidator : ISqlPermissionValidator
 					// The LEFT JOIN returns a user with no permissions as one row whose permission
 					// columns are all null.
 					string text = "SELECT pri.name AS [UserName], \n\t\t\t\t\t\t\t\tpri.type_desc AS [UserType], \n\t\t\t\t\t\t\t\tpermit.permission_name AS [PermissionName],\n\t\t\t\t\t\t\t\tpermit.state_desc AS [PermissionState],\n\t\t\t\t\t\t\t\tpermit.class_desc [Class],\n\t\t\t\t\t\t\t\tobject_name(permit.major_id) AS [ObjectName]\n\t\t\t\t\t\t\t\tFROM sys.database_principals pri\n\t\t\t\t\t\t\t\tLEFT JOIN sys.database_permissions permit ON permit.grantee_principal_id = pri.principal_id\n\t\t\t\t\t\t\t\tWHERE pri.name = @userName AND pri.type_desc = 'SQL_USER'\n\t\t\t\t\t\t\t\tORDER BY object_name(permit.major_id);";
-					await using SqlCommand createDbCommand = new(text, connectionToValidate);
-					createDbCommand.Parameters.AddWithValue("@userName", _userTypeNames[dbUserType].UserName ?? string.Empty);
+					await using SqlCommand permissionsCommand = new(text, connectionToValidate);
+					permissionsCommand.Parameters.AddWithValue("@userName", _usersByType[dbUserType].UserName ?? string.Empty);
 					await connectionToValidate.OpenAsync();
-					await using (SqlDataReader reader = await createDbCommand.ExecuteReaderAsync())
+					await using (SqlDataReader reader = await permissionsCommand.ExecuteReaderAsync())
 					{
 						while (await reader.ReadAsync())
 						{
@@ -189,19 +189,19 @@ public class SqlPermissionValidator : ISqlPermissionValidator
 				missingPermissions.Add(new CreateUserForLogin(dbUserType));
 				_logger.LogError($"Login user error userType={dbUserType}, userName={currentUserName}, exception: {ex}");
 			}
-			bool usersWithMissingPermissions = false;
+			bool missingPermissionsFound = false;
 			if (_connectionStringParametersProvider.ConnectionStringParameters.EfCoreProvider == EfCoreProvider.SqlServer)
 			{
-				foreach (IModuleSqlPermissionProvider provider2 in _moduleSqlPermissionProviders)
+				foreach (IModuleSqlPermissionProvider permissionProvider in _moduleSqlPermissionProviders)
 				{
-					using List<IModuleSqlPermission>.Enumerator permissionEnumerator = getPermissions(provider2).Where((IModuleSqlPermission p) => p.DbUserType == dbUserType).ToList().GetEnumerator();
+					using List<IModuleSqlPermission>.Enumerator permissionEnumerator = getPermissions(permissionProvider).Where((IModuleSqlPermission p) => p.DbUserType == dbUserType).ToList().GetEnumerator();
 					while (permissionEnumerator.MoveNext())
 					{
 						IModuleSqlPermission providerPermission = permissionEnumerator.Current;
-						if (!providerPermission.IsPermissionSet(existingPermissions, _userTypeNames[providerPermission.DbUserType].UserName))
+						if (!providerPermission.IsPermissionSet(existingPermissions, _usersByType[providerPermission.DbUserType].UserName))
 						{
-							usersWithMissingPermissions = true;
-							_logger.LogError("Permission not found for " + providerPermission.BuildScript(_connectionStringParametersProvider.ConnectionStringParameters.Database, _userTypeNames[providerPermission.DbUserType].UserName));
+							missingPermissionsFound = true;
+							_logger.LogError("Permission not found for " + providerPermission.BuildScript(_connectionStringParametersProvider.ConnectionStringParameters.Database, _usersByType[providerPermission.DbUserType].UserName));
 							AddMissingPermissionToList(providerPermission);
 						}
 					}
@@ -211,7 +211,7 @@ public class SqlPermissionValidator : ISqlPermissionValidator
 			{
 				_logger.LogWarning("Checking permissions in PostgreSql database not supported!");
 			}
-			if (usersWithMissingPermissions)
+			if (missingPermissionsFound)
 			{
 				_logger.LogError($"Permissions for userType={dbUserType}, username={currentUserName} are not OK.");
 			}
@@ -249,7 +249,7 @@ public class SqlPermissionValidator : ISqlPermissionValidator
 		ConnectionStringParameters dbSettings = _connectionStringParametersProvider.ConnectionStringParameters;
 		// Scripts use the configured database name and each user type's user name.
 		return (from p in missingPermissions
-			select p.BuildScript(dbSettings.Database, _userTypeNames[p.DbUserType].UserName)).ToList();
+			select p.BuildScript(dbSettings.Database, _usersByType[p.DbUserType].UserName)).ToList();
 	}
 
 	public async Task WriteMissingPermissionsToFile(string filename, List<string> missingPermissions)
@@ -273,18 +273,18 @@ public class SqlPermissionValidator : ISqlPermissionValidator
 		await using SqlConnection connection = new(connectionString);
 		// The user name is compared with a case-insensitive collation, so a user differing only in
 		// letter case counts as existing.
-		await using SqlCommand createDbCommand = new($"SELECT 1\n\tFROM [sys].[database_principals]\n    WHERE [type] = N'S' AND [name] COLLATE {USERNAME_COMPARE_COLLATION} = @userName", connection);
-		createDbCommand.Parameters.AddWithValue("@userName", userName ?? string.Empty);
+		await using SqlCommand userExistsCommand = new($"SELECT 1\n\tFROM [sys].[database_principals]\n    WHERE [type] = N'S' AND [name] COLLATE {USERNAME_COMPARE_COLLATION} = @userName", connection);
+		userExistsCommand.Parameters.AddWithValue("@userName", userName ?? string.Empty);
 		await connection.OpenAsync();
-		await using SqlDataReader reader = await createDbCommand.ExecuteReaderAsync();
-		bool tableExists = false;
+		await using SqlDataReader reader = await userExistsCommand.ExecuteReaderAsync();
+		bool exists = false;
 		if (await reader.ReadAsync())
 		{
 			// The query selects the literal 1, so any returned row means the user exists.
-			tableExists = (int)reader[0] == 1;
+			exists = (int)reader[0] == 1;
 		}
 		await connection.CloseAsync();
-		return tableExists;
+		return exists;
 	}
 	
 }
