@@ -44,19 +44,19 @@ namespace AppFrm.Core.AuditLogging
 
             var connectionStringBuilder = _auditLogServiceProvider.ServiceProvider
                 .GetRequiredService<IConnectionStringBuilder>();
-            var connectionStringPaametersProvider = _auditLogServiceProvider.ServiceProvider
+            var connectionStringParametersProvider = _auditLogServiceProvider.ServiceProvider
                 .GetRequiredService<IConnectionStringParametersProvider>();
 
             // Uses the user entry of type "Default"; the third argument is passed as true.
             _connectionString = connectionStringBuilder.BuildConnectionString(
-                connectionStringPaametersProvider.ConnectionStringParameters,
+                connectionStringParametersProvider.ConnectionStringParameters,
                 "Default",
                 true);
 
             // The provider choice decides the schema and how Data is stored: PostgreSQL keeps the
             // whole event in a JSON column, SQL Server stores the pre-serialized Data custom
             // field.
-            switch (connectionStringPaametersProvider.ConnectionStringParameters!.EfCoreProvider)
+            switch (connectionStringParametersProvider.ConnectionStringParameters!.EfCoreProvider)
             {
                 case EfCoreProvider.Npgsql: 
 
@@ -99,7 +99,7 @@ namespace AppFrm.Core.AuditLogging
                 default:
                     
                     throw new InvalidOperationException("Unknown EfCoreProvider: " +
-                                                        connectionStringPaametersProvider.ConnectionStringParameters
+                                                        connectionStringParametersProvider.ConnectionStringParameters
                                                             .EfCoreProvider);
             }
 

@@ -203,10 +203,10 @@ namespace AppFrm.Core.Database
             if (missingPermissionsSqlCommandsBeforeMigration.Any())
             {
                 string sqlDirectory = CreateSqlValidatorDirectory();
-                string sqlPermissionsBeforMigrationFile = Path.Combine(sqlDirectory, "BeforeMigrationSqlPermissions.sql");
-                await _sqlPermissionValidator.WriteMissingPermissionsToFile(sqlPermissionsBeforMigrationFile, missingPermissionsSqlCommandsBeforeMigration);
+                string sqlPermissionsBeforeMigrationFile = Path.Combine(sqlDirectory, "BeforeMigrationSqlPermissions.sql");
+                await _sqlPermissionValidator.WriteMissingPermissionsToFile(sqlPermissionsBeforeMigrationFile, missingPermissionsSqlCommandsBeforeMigration);
 
-                throw new ApplicationDatabaseInitializerException($"There are some missing DB permissions before DB migrations. Run commands of '{sqlPermissionsBeforMigrationFile}' in the SqlServer");
+                throw new ApplicationDatabaseInitializerException($"There are some missing DB permissions before DB migrations. Run commands of '{sqlPermissionsBeforeMigrationFile}' in the SqlServer");
             }
         }
 

@@ -44,8 +44,8 @@ public class UnprotectedPasswordConnectionStringBuilder : IConnectionStringBuild
         var parts = new List<string>();
 
         // SQL Server expects host and port joined by a comma, e.g. Server=db1,1433.
-        var potrString = connectionStringParameters.Port.HasValue ? $",{connectionStringParameters.Port}" : "";
-        var serverString = connectionStringParameters.Server + potrString;
+        var portString = connectionStringParameters.Port.HasValue ? $",{connectionStringParameters.Port}" : "";
+        var serverString = connectionStringParameters.Server + portString;
 
         parts.Add("Server=" + serverString);
 

@@ -35,7 +35,7 @@ public class FileDownloadTokenService : IFileDownloadTokenService
         using ICoreDbContext dbContext = this._dbContextFactory.CreateDbContext("Default");
 
         Guid token = Guid.NewGuid();
-        var expiressAt = DateTime.UtcNow.AddMinutes(this._options.CurrentValue.TokenExpirationInMinutes);
+        var expiresAt = DateTime.UtcNow.AddMinutes(this._options.CurrentValue.TokenExpirationInMinutes);
         
         FileDownloadToken newToken = new FileDownloadToken
         {
@@ -44,7 +44,7 @@ public class FileDownloadTokenService : IFileDownloadTokenService
             UsedBy = usedBy,
             UserId = userId,
             TokenParameters = tokenParameters,
-            ExpiresAt = expiressAt
+            ExpiresAt = expiresAt
         };
 
         await dbContext.FileDownloadTokens.AddAsync(newToken);

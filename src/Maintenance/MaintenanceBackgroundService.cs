@@ -40,8 +40,8 @@ public class MaintenanceBackgroundService : IBackgroundService, IBackgroundServi
 		{
 			// With WarnUsersMinutesBeforeMaintenance = 30 and a start at 12:00, this is true after
 			// 11:29.
-			bool evenHasToShow = activeEvent.PlannedStartDate.AddMinutes(-_maintenanceOptions.Value.WarnUsersMinutesBeforeMaintenance - 1) < _dateTimeProvider.UtcNow;
-			if (evenHasToShow)
+			bool eventHasToShow = activeEvent.PlannedStartDate.AddMinutes(-_maintenanceOptions.Value.WarnUsersMinutesBeforeMaintenance - 1) < _dateTimeProvider.UtcNow;
+			if (eventHasToShow)
 			{
 				// Together with the check above, this limits sending to 11:29–11:30 for a 12:00
 				// start, a one-minute window matching the minute between checks, so one reminder
