@@ -9,7 +9,6 @@ public static class Utilities
     {
         // Reads the subject claim. Returns null when the claim is absent and trims surrounding
         // whitespace otherwise.
-        var userId = user.FindFirst(ClaimConstants.Subject)?.Value?.Trim();
-        return userId;
+        return user.FindFirst(ClaimConstants.Subject)?.Value?.Trim();
     }
 }

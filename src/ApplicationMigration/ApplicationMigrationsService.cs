@@ -180,7 +180,7 @@ public class ApplicationMigrationsService<TApplicationMigrationType> : IApplicat
         // A type named _12_FixData yields 12. Names that do not start with an underscore, digits
         // and an underscore yield null and skip all number checks. A digit run too long for int
         // makes int.Parse throw.
-        return (m.Success ? new int?(int.Parse(m.Groups[1].Value)) : null);
+        return m.Success ? int.Parse(m.Groups[1].Value) : null;
     }
 
     // Find the list of migration implementations

@@ -53,7 +53,7 @@ namespace AppFrm.Core.Database
                     {
                         // A null collation is sent as an empty string, which makes every collated
                         // column a mismatch.
-                        command.Parameters.AddWithValue("@collation", (object?)collation ?? string.Empty);
+                        command.Parameters.AddWithValue("@collation", collation ?? string.Empty);
                         using (SqlDataReader reader = await command.ExecuteReaderAsync(cancellationToken))
                         {
                             var count = 0;

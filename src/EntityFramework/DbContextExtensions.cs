@@ -24,7 +24,6 @@ public static class DbContextExtensions
    
         // Invoke returns an IQueryable<entityType>, which is seen as IQueryable<object> through
         // covariance; no query runs until it is enumerated.
-        var queryable = (IQueryable<object>)genericSetMethod.Invoke(dbContext, null);
-        return queryable;
+        return (IQueryable<object>)genericSetMethod.Invoke(dbContext, null);
     }
 }

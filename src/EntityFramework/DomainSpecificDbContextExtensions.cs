@@ -14,7 +14,6 @@ public static class DomainSpecificDbContextExtensions
         var setMethod = dbContext.GetType().GetMethod("Set", Type.EmptyTypes);
         var genericSetMethod = setMethod.MakeGenericMethod(entityType);
 
-        var queryable = (IQueryable<object>)genericSetMethod.Invoke(dbContext, null);
-        return queryable;
+        return (IQueryable<object>)genericSetMethod.Invoke(dbContext, null);
     }
 }
