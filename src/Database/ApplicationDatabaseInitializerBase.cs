@@ -73,7 +73,7 @@ namespace AppFrm.Core.Database
             {
                 await CreateDatabaseIfNotExistsAsync(collationName);
                 await CreateSecretOwnerTableIfNotExists();
-                // Grants must run before validation on line 83, otherwise a fresh development
+                // Grants must run before the validation below, otherwise a fresh development
                 // database would always fail validation and throw before migrating.
                 await GrantPermissionsBeforeMigration();
             }
